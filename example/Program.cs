@@ -140,6 +140,13 @@ public class Level
     public Enemy Nearest => Director.enemiesSpawned.Where(e => e && e.Spawned).Select(e => e.Enemy)
         .OrderBy(e => Vector3.Distance(e.Rigidbody.transform.position, Player.transform.position)).FirstOrDefault();
 
+    // Each command with the count of numbers it takes.
+    private static readonly Dictionary<string, int> Arguments = new()
+    {
+        ["wait"] = 1, ["move"] = 2, ["crouch"] = 0, ["stand"] = 0, ["hit"] = 1, ["stun"] = 1, ["grab"] = 0, ["noise"] = 2,
+        ["leave"] = 0, ["spectate"] = 0, ["cutscene"] = 0, ["multiplayer"] = 0, ["status"] = 0,
+    };
+
     public void Run(string line)
     {
         var words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
@@ -151,10 +158,14 @@ public class Level
         Console.WriteLine("> " + line.Trim());
         var n = words.Skip(1).Select(w => float.TryParse(w, NumberStyles.Float, CultureInfo.InvariantCulture, out var f) ? f : float.NaN).ToArray();
         var enemy = Nearest;
-        int wanted = words[0] switch { "wait" or "hit" or "stun" => 1, "move" or "noise" => 2, _ => 0 };
+        if (!Arguments.TryGetValue(words[0], out var wanted))
+        {
+            Console.WriteLine("Unknown command: " + words[0]);
+            return;
+        }
         if (n.Length != wanted || n.Any(float.IsNaN))
         {
-            Console.WriteLine(wanted == 0 && n.Length == 0 ? "Unknown command: " + words[0] : "Cannot read: " + line.Trim());
+            Console.WriteLine("Cannot read: " + line.Trim());
             return;
         }
 
@@ -180,7 +191,6 @@ public class Level
                 Console.WriteLine(SemiFunc.Multiplayer ? "Multiplayer: RPCs go through the network." : "Singleplayer.");
                 break;
             case "status": Console.WriteLine(Status()); break;
-            default: Console.WriteLine("Unknown command: " + words[0]); break;
         }
     }
 
