@@ -136,11 +136,14 @@ public class JobTests : LevelTest
     [Fact]
     public void HurtStunDeath_FlashSayAndDespawn()
     {
+        Rebuild(dordolecs: 2);
         level.Wait(2.2f);
         Place(Enemy, 5f, 5f);
         level.Run("hit 10");
         var overlay = AI.visuals.GetComponentInChildren<SkinnedMeshRenderer>().materials[0];
         Assert.Equal(1f, overlay.GetFloat("_ColorOverlayAmount"));
+        var other = level.Director.enemiesSpawned[1].GetComponentInChildren<SkinnedMeshRenderer>().materials[0];
+        Assert.Equal(0f, other.GetFloat("_ColorOverlayAmount"));
         Assert.Contains("says dd_vo_hurt_", Log);
         level.Wait(0.3f);
         Assert.Equal(0f, overlay.GetFloat("_ColorOverlayAmount"));
