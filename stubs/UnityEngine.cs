@@ -343,7 +343,6 @@ namespace UnityEngine
 
         public Vector3 forward => rotation * Vector3.forward;
         public Vector3 up => rotation * Vector3.up;
-        public Vector3 right => rotation * Vector3.right;
         public Transform root => parentField == null ? this : parentField.root;
         public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
@@ -458,7 +457,7 @@ namespace UnityEngine
             var f = forward.normalized;
             if (f.sqrMagnitude < 1e-10f) return identity;
             var r = Vector3.Cross(up, f);
-            if (r.sqrMagnitude < 1e-10f) r = Vector3.Cross(Vector3.forward, f).sqrMagnitude > 1e-10f ? Vector3.Cross(Vector3.forward, f) : Vector3.right;
+            if (r.sqrMagnitude < 1e-10f) r = Vector3.right;
             r = r.normalized;
             var u = Vector3.Cross(f, r);
             // Rotation matrix with columns r, u, f, turned into a quaternion.
@@ -586,7 +585,6 @@ namespace UnityEngine
         public static implicit operator int(LayerMask m) => m.value;
         public static implicit operator LayerMask(int v) => new() { value = v };
         public static int GetMask(params string[] layers) => layers.Select(n => Array.IndexOf(names, n)).Where(i => i >= 0).Sum(i => 1 << i);
-        public static int NameToLayer(string layer) => Array.IndexOf(names, layer);
     }
 
     public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }

@@ -132,22 +132,21 @@ public class RuleTests : LevelTest
     public void Release_GraceOnlyShortensGraceTime()
     {
         var cooldown = AccessTools.Field(typeof(DdAI), "stealCooldown");
+        float HideFromAHold(string stepIn)
+        {
+            level.Run(stepIn);
+            WaitFor(DdAI.State.Hold);
+            level.Wait(0.4f);
+            level.Run("crouch");
+            WaitFor(DdAI.State.Stoop);
+            return (float)cooldown.GetValue(AI);
+        }
+
         level.Wait(2.2f);
         Place(Enemy, 9f, 0f);
-        level.Run("move 6 0");
-        WaitFor(DdAI.State.Hold);
-        level.Wait(0.4f);
-        level.Run("crouch");
-        WaitFor(DdAI.State.Stoop);
-        Assert.InRange((float)cooldown.GetValue(AI), 1.45f, 1.5f);
-
+        Assert.InRange(HideFromAHold("move 6 0"), 1.45f, 1.5f);
         DdPlugin.GraceTime.Value = 1f;
-        level.Run("stand");
-        WaitFor(DdAI.State.Hold);
-        level.Wait(0.4f);
-        level.Run("crouch");
-        WaitFor(DdAI.State.Stoop);
-        Assert.InRange((float)cooldown.GetValue(AI), 0.95f, 1f);
+        Assert.InRange(HideFromAHold("stand"), 0.95f, 1f);
     }
 
     [Fact]
