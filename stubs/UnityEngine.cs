@@ -252,13 +252,14 @@ namespace UnityEngine
     {
         internal static readonly List<(Object obj, float time)> pending = new();
         private static readonly Dictionary<(Type, string), MethodInfo> messages = new();
+        private static readonly Dictionary<Type, int> orders = new();
 
         public static void RunFrame(float dt)
         {
             Time.deltaTime = Time.fixedDeltaTime = dt;
             Time.time += dt;
             var live = GameObject.all.Where(g => g.activeInHierarchy).SelectMany(g => g.components).ToList();
-            var scripts = live.OfType<MonoBehaviour>().OrderBy(b => b.GetType().GetCustomAttribute<DefaultExecutionOrder>(true)?.order ?? 0).ToList();
+            var scripts = live.OfType<MonoBehaviour>().OrderBy(b => Order(b.GetType())).ToList();
             foreach (var b in scripts.Where(b => !b.started && b.isActiveAndEnabled))
             {
                 b.started = true;
@@ -275,6 +276,13 @@ namespace UnityEngine
                 pending.Remove(p);
                 Object.DestroyImmediate(p.obj);
             }
+        }
+
+        private static int Order(Type type)
+        {
+            if (!orders.TryGetValue(type, out var order))
+                orders[type] = order = type.GetCustomAttribute<DefaultExecutionOrder>(true)?.order ?? 0;
+            return order;
         }
 
         private static void Each(List<MonoBehaviour> scripts, string message)
