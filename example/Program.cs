@@ -157,7 +157,6 @@ public class Level
 
         Console.WriteLine("> " + line.Trim());
         var n = words.Skip(1).Select(w => float.TryParse(w, NumberStyles.Float, CultureInfo.InvariantCulture, out var f) ? f : float.NaN).ToArray();
-        var enemy = Nearest;
         if (!Arguments.TryGetValue(words[0], out var wanted))
         {
             Console.WriteLine("Unknown command: " + words[0]);
@@ -169,6 +168,7 @@ public class Level
             return;
         }
 
+        var enemy = Nearest;
         switch (words[0])
         {
             case "wait": Wait(n[0]); break;
