@@ -153,8 +153,15 @@ namespace BepInEx.Configuration
             entry.Value = defaultValue;
             if (inFile.TryGetValue((section, key), out var text))
             {
-                try { entry.Value = (T)Convert.ChangeType(text, typeof(T), CultureInfo.InvariantCulture); }
-                catch (FormatException) { }
+                // A float is read without group separators, so "1,5" is not taken for 15; a number
+                // that does not fit its type keeps the default, as an unreadable one does.
+                try
+                {
+                    entry.Value = typeof(T) == typeof(float)
+                        ? (T)(object)float.Parse(text, NumberStyles.Float, CultureInfo.InvariantCulture)
+                        : (T)Convert.ChangeType(text, typeof(T), CultureInfo.InvariantCulture);
+                }
+                catch (Exception e) when (e is FormatException || e is OverflowException) { }
             }
             entries.Add(entry);
             Save();

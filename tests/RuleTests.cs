@@ -14,11 +14,11 @@ public class RuleTests : LevelTest
     public RuleTests(LoadedPlugin plugin) : base(plugin) { }
 
     [Fact]
-    public void Load_UpdatesAnOldConfigOnce_AndStopsWithoutTheBundle()
+    public void Load_UpdatesAnOldConfigOnce_KeepsDefaultsForMisreadNumbers_AndStopsWithoutTheBundle()
     {
         const string path = "BepInEx/config/dordolec.evileye.cfg";
         var (config, bundle) = (File.ReadAllText(path), DdPlugin.Bundle);
-        File.WriteAllText(path, "[Combat]\nGazeDamagePerSecond = 9\n[Movement]\nWalkSpeed = 2\n[Audio]\nVoiceVolume = 0.2\n[Internal]\nConfigVersion = 1\n");
+        File.WriteAllText(path, "[Combat]\nHealth = 99999999999\nGazeDamagePerSecond = 9\nGrabRange = 1,5\n[Movement]\nWalkSpeed = 2\n[Audio]\nVoiceVolume = 0.2\n[Internal]\nConfigVersion = 1\n");
         var folder = Path.Combine(Path.GetDirectoryName(typeof(DdPlugin).Assembly.Location), "dordolec");
         Directory.Move(folder, folder + ".away");
         try
@@ -31,6 +31,8 @@ public class RuleTests : LevelTest
             DdPlugin.Bundle = bundle;
         }
 
+        Assert.Equal(-1, DdPlugin.Health.Value);
+        Assert.Equal(1.5f, DdPlugin.GrabRange.Value);
         Assert.Equal(0.2f, DdPlugin.VoiceVolume.Value);
         Assert.Equal(5, DdPlugin.GazeDamagePerSecond.Value);
         Assert.Equal(0.75f, DdPlugin.WalkSpeed.Value);
