@@ -119,7 +119,11 @@ public class DdVisuals : MonoBehaviour
         var count = DdVoice.Count(Voice.Death);
         if (count > 0)
         {
-            PlayVoiceLocal(Voice.Death, Random.Range(0, count));
+            // Not through his voice source: he despawns in the same call, and a source switched
+            // off with him is cut off at once. A Sound plays from an object of its own.
+            var clip = DdVoice.Clip(Voice.Death, Random.Range(0, count));
+            DdFactory.MakeSound(clip.name, DdPlugin.VoiceVolume.Value, 0f).Play(eye.position);
+            DdPlugin.Debug("[Dordolec] says " + clip.name);
         }
     }
 }

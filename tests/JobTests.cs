@@ -155,6 +155,7 @@ public class JobTests : LevelTest
         Assert.True(level.Game.CameraShake.Strength > 0f);
         Assert.Contains("dd_fall", LoadedPlugin.Sounds);
         Assert.Contains("says dd_vo_death_", Log);
+        Assert.Contains(LoadedPlugin.Sounds, s => s.StartsWith("dd_vo_death_"));
         Assert.False(level.Director.enemiesSpawned[0].Spawned);
     }
 
