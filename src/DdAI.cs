@@ -920,7 +920,10 @@ public class DdAI : MonoBehaviour
 			{
 				StartHold(val);
 			}
-			else if (currentState != State.Leave)
+			// Re-aim only when the player has moved more than 1 m, as CloseSense does, so a sighting
+			// every 0.2 s does not restart an investigation that has just ended beside a player he
+			// may not steal yet.
+			else if (currentState != State.Leave && !(Vector3.Distance(agentDestination, val.transform.position) <= 1f))
 			{
 				agentDestination = val.transform.position;
 				if (currentState != State.Investigate)

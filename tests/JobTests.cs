@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using HarmonyLib;
 using UnityEngine;
 using Xunit;
@@ -93,6 +94,9 @@ public class JobTests : LevelTest
         level.Wait(0.6f);
         Assert.Equal(50, Player.playerHealth.health);
         Assert.Single(LoadedPlugin.Sounds, "dd_tear");
+        // She stands still beside him through the grace time: he waits, not flipping in and out of Investigate.
+        level.Wait(2f);
+        Assert.Single(Regex.Matches(Log, "Investigate -> Idle"));
     }
 
     [Fact]
