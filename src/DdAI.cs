@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Photon.Pun;
 using UnityEngine;
 using UnityEngine.AI;
-using UnityEngine.Events;
 
 namespace Dordolec;
 
@@ -28,8 +27,8 @@ public class DdAI : MonoBehaviour
 	}
 
 	/// <summary>
-	/// StateAttack and StateReach use these timings as literals, so a change here has to be
-	/// repeated there.
+	/// Seconds on the state clock: how long the notice, the claw and the reach last, when the claw
+	/// and the reach land and tear, and how long a held player may be out of sight before he lets go.
 	/// </summary>
 	internal const float NoticeLength = 1f;
 
@@ -143,7 +142,7 @@ public class DdAI : MonoBehaviour
 	{
 		get
 		{
-			if (currentState == State.Hold && (bool)heldPlayer)
+			if (currentState == State.Hold && heldPlayer)
 			{
 				// A delay of zero or nearly zero counts as fully built, which also avoids dividing
 				// by zero.
@@ -161,7 +160,7 @@ public class DdAI : MonoBehaviour
 	{
 		get
 		{
-			if (currentState == State.Hold && (bool)heldPlayer)
+			if (currentState == State.Hold && heldPlayer)
 			{
 				return gazeCharge >= gazeDelay;
 			}
@@ -210,7 +209,7 @@ public class DdAI : MonoBehaviour
 	{
 		foreach (DdAI item in All)
 		{
-			if ((bool)item && item != this && item.heldPlayer == p)
+			if (item && item != this && item.heldPlayer == p)
 			{
 				return true;
 			}
@@ -222,17 +221,17 @@ public class DdAI : MonoBehaviour
 	{
 		enemy = GetComponent<Enemy>();
 		photonView = GetComponent<PhotonView>();
-		GetComponent<EnemyVision>().onVisionTriggered.AddListener(new UnityAction(OnVisionTriggered));
-		GetComponent<EnemyStateInvestigate>().onInvestigateTriggered.AddListener(new UnityAction(OnInvestigate));
-		GetComponent<EnemyStateSpawn>().OnSpawn.AddListener(new UnityAction(OnSpawn));
-		GetComponent<EnemyStateDespawn>().OnDespawn.AddListener(new UnityAction(OnDespawn));
-		EnemyHealth component = GetComponent<EnemyHealth>();
-		component.onHurt.AddListener(new UnityAction(OnHurt));
-		component.onDeath.AddListener(new UnityAction(OnDeath));
-		EnemyRigidbody component2 = base.transform.parent.Find("Rigidbody")?.GetComponent<EnemyRigidbody>();
-		if ((bool)component2)
+		GetComponent<EnemyVision>().onVisionTriggered.AddListener(OnVisionTriggered);
+		GetComponent<EnemyStateInvestigate>().onInvestigateTriggered.AddListener(OnInvestigate);
+		GetComponent<EnemyStateSpawn>().OnSpawn.AddListener(OnSpawn);
+		GetComponent<EnemyStateDespawn>().OnDespawn.AddListener(OnDespawn);
+		EnemyHealth health = GetComponent<EnemyHealth>();
+		health.onHurt.AddListener(OnHurt);
+		health.onDeath.AddListener(OnDeath);
+		EnemyRigidbody body = transform.parent.Find("Rigidbody")?.GetComponent<EnemyRigidbody>();
+		if (body)
 		{
-			component2.onGrabbed.AddListener(new UnityAction(OnGrabbed));
+			body.onGrabbed.AddListener(OnGrabbed);
 		}
 	}
 
@@ -251,14 +250,14 @@ public class DdAI : MonoBehaviour
 				return DdPlugin.StalkSpeed.Value;
 			}
 			PlayerController instance = PlayerController.instance;
-			float num = (instance ? instance.playerOriginalMoveSpeed : 0f);
-			if (num <= 0.1f)
+			float walkSpeed = instance ? instance.playerOriginalMoveSpeed : 0f;
+			if (walkSpeed <= 0.1f)
 			{
-				num = 2.5f;
+				walkSpeed = 2.5f;
 			}
 			// Falls back to 2.5 when no player controller is present, and the result stays within
 			// 0.8 to 4.5. Example: 2.5 × 0.5 × 1.2 = 1.5.
-			return Mathf.Clamp(num * DdPlugin.SlowMultiplier.Value * DdPlugin.StalkSpeedBonus.Value, 0.8f, 4.5f);
+			return Mathf.Clamp(walkSpeed * DdPlugin.SlowMultiplier.Value * DdPlugin.StalkSpeedBonus.Value, 0.8f, 4.5f);
 		}
 	}
 
@@ -358,7 +357,7 @@ public class DdAI : MonoBehaviour
 			SelfRight();
 			if (currentState == State.Roam || currentState == State.Investigate || currentState == State.Hold || currentState == State.Leave || currentState == State.Stoop)
 			{
-				StairAssist.FixedTick(enemy, 0.76f, 0.31f);
+				StairAssist.FixedTick(enemy, DdFactory.PivotHeight, 0.31f);
 			}
 		}
 	}
@@ -366,14 +365,14 @@ public class DdAI : MonoBehaviour
 	private void SelfRight()
 	{
 		EnemyRigidbody rigidbody = enemy.Rigidbody;
-		Rigidbody val = (rigidbody ? rigidbody.rb : null);
-		if (!val || val.isKinematic)
+		Rigidbody rb = rigidbody ? rigidbody.rb : null;
+		if (!rb || rb.isKinematic)
 		{
 			return;
 		}
 		// Only a tilt of 30° or more counts, and not while grabbed, stunned or despawning. Any of
 		// these resets the timer.
-		if (Vector3.Angle(val.transform.up, Vector3.up) < 30f || rigidbody.grabbed || enemy.IsStunned() || currentState == State.Despawn)
+		if (Vector3.Angle(rb.transform.up, Vector3.up) < 30f || rigidbody.grabbed || enemy.IsStunned() || currentState == State.Despawn)
 		{
 			tippedTimer = 0f;
 			return;
@@ -385,26 +384,26 @@ public class DdAI : MonoBehaviour
 			return;
 		}
 		// Fallback chain for a heading: this transform, then the body, then world forward.
-		Vector3 val2 = Vector3.ProjectOnPlane(transform.forward, Vector3.up);
-		if (val2.sqrMagnitude < 0.01f)
+		Vector3 heading = Vector3.ProjectOnPlane(transform.forward, Vector3.up);
+		if (heading.sqrMagnitude < 0.01f)
 		{
-			val2 = Vector3.ProjectOnPlane(val.transform.forward, Vector3.up);
+			heading = Vector3.ProjectOnPlane(rb.transform.forward, Vector3.up);
 		}
-		if (val2.sqrMagnitude < 0.01f)
+		if (heading.sqrMagnitude < 0.01f)
 		{
-			val2 = Vector3.forward;
+			heading = Vector3.forward;
 		}
-		Quaternion val3 = Quaternion.LookRotation(val2.normalized, Vector3.up);
-		val.angularVelocity *= 0.5f;
-		val.MoveRotation(Quaternion.RotateTowards(val.rotation, val3, 240f * Time.fixedDeltaTime));
-		if (Physics.Raycast(val.position + Vector3.up * 0.3f, Vector3.down, out var hitInfo, 3f, LayerMask.GetMask("Default"), QueryTriggerInteraction.Ignore))
+		Quaternion upright = Quaternion.LookRotation(heading.normalized, Vector3.up);
+		rb.angularVelocity *= 0.5f;
+		rb.MoveRotation(Quaternion.RotateTowards(rb.rotation, upright, 240f * Time.fixedDeltaTime));
+		if (Physics.Raycast(rb.position + Vector3.up * 0.3f, Vector3.down, out var hitInfo, 3f, LayerMask.GetMask("Default"), QueryTriggerInteraction.Ignore))
 		{
-			// Lift toward 0.76 above the ground hit, the same height given to StairAssist. Upward
+			// Lift toward PivotHeight above the ground hit, the same height given to StairAssist. Upward
 			// speed is 6 × the gap, capped at 4, so 0.5 m low gives 3 m/s.
-			float num = hitInfo.point.y + 0.76f - val.position.y;
-			Vector3 linearVelocity = val.linearVelocity;
+			float gap = hitInfo.point.y + DdFactory.PivotHeight - rb.position.y;
+			Vector3 linearVelocity = rb.linearVelocity;
 			// Horizontal speed is damped to 80% each fixed step while righting.
-			val.linearVelocity = new Vector3(linearVelocity.x * 0.8f, (num > 0f) ? Mathf.Max(linearVelocity.y, Mathf.Min(num * 6f, 4f)) : linearVelocity.y, linearVelocity.z * 0.8f);
+			rb.linearVelocity = new Vector3(linearVelocity.x * 0.8f, (gap > 0f) ? Mathf.Max(linearVelocity.y, Mathf.Min(gap * 6f, 4f)) : linearVelocity.y, linearVelocity.z * 0.8f);
 		}
 	}
 
@@ -480,13 +479,13 @@ public class DdAI : MonoBehaviour
 			enemy.NavMeshAgent.ResetPath();
 			enemy.NavMeshAgent.Warp(enemy.Rigidbody.transform.position, false);
 			// Prefer a point 5 to 15 m away, otherwise take any point.
-			LevelPoint val = SemiFunc.LevelPointGet(transform.position, 5f, 15f) ?? SemiFunc.LevelPointGet(transform.position, 0f, 999f);
+			LevelPoint point = SemiFunc.LevelPointGet(transform.position, 5f, 15f) ?? SemiFunc.LevelPointGet(transform.position, 0f, 999f);
 			// If no grounded point is found, the destination stays here and Roam ends at once
 			// through the 1 m check.
 			agentDestination = transform.position;
-			if ((bool)val && NavMesh.SamplePosition(val.transform.position + Random.insideUnitSphere * 3f, out NavMeshHit val2, 5f, -1) && Physics.Raycast(val2.position, Vector3.down, 5f, LayerMask.GetMask("Default")))
+			if (point && NavMesh.SamplePosition(point.transform.position + Random.insideUnitSphere * 3f, out NavMeshHit hit, 5f, NavMesh.AllAreas) && Physics.Raycast(hit.position, Vector3.down, 5f, LayerMask.GetMask("Default")))
 			{
-				agentDestination = val2.position;
+				agentDestination = hit.position;
 			}
 			stateTimer = 10f;
 		}
@@ -545,14 +544,14 @@ public class DdAI : MonoBehaviour
 		{
 			stateImpulse = false;
 			enemy.NavMeshAgent.ResetPath();
-			enemy.NavMeshAgent.Stop(1f);
+			enemy.NavMeshAgent.Stop(NoticeLength);
 			holdLostTimer = 0f;
 			gazeTicks = 0;
 			gazeSent = false;
 			gazeDelay = Mathf.Max(0f, DdPlugin.GazeDelay.Value);
 			// Returning to Hold on the same player within 6 s resumes the earlier charge instead
 			// of starting from zero.
-			if ((bool)gazeSavedFor && gazeSavedFor == playerTarget && Time.time - gazeSavedTime < 6f)
+			if (gazeSavedFor && gazeSavedFor == playerTarget && Time.time - gazeSavedTime < 6f)
 			{
 				gazeCharge = Mathf.Max(gazeCharge, gazeSaved);
 				// Recount the ticks already paid so a resumed hold does not burn again for seconds
@@ -570,7 +569,7 @@ public class DdAI : MonoBehaviour
 			return;
 		}
 		bool seeing = EyeSight(playerTarget);
-		float num = FlatDistance(playerTarget);
+		float distance = FlatDistance(playerTarget);
 		if (seeing)
 		{
 			lastSeenPosition = playerTarget.transform.position;
@@ -596,7 +595,7 @@ public class DdAI : MonoBehaviour
 		}
 		// Give up after 0.8 s without sight, or once the player is more than 6 m beyond
 		// StealRange.
-		if (holdLostTimer > 0.8f || num > DdPlugin.StealRange.Value + 6f)
+		if (holdLostTimer > LostSightRelease || distance > DdPlugin.StealRange.Value + 6f)
 		{
 			Release();
 			agentDestination = lastSeenPosition;
@@ -608,23 +607,23 @@ public class DdAI : MonoBehaviour
 		{
 			// One burn at the moment the delay is reached, then one per further whole second.
 			// Example: delay 2 gives burns at charge 2.0, 3.0 and 4.0.
-			int num2 = Mathf.FloorToInt(gazeCharge - gazeDelay) + 1;
-			if (num2 > gazeTicks)
+			int ticks = Mathf.FloorToInt(gazeCharge - gazeDelay) + 1;
+			if (ticks > gazeTicks)
 			{
-				gazeTicks = num2;
+				gazeTicks = ticks;
 				Hurt(playerTarget, DdPlugin.GazeDamagePerSecond.Value);
 			}
 		}
 		// If the enemy has been blocked in place, the claw range is extended by 1.1 m so it does
 		// not stall just out of reach.
-		bool flag = stateClock > 1.6f && enemy.Rigidbody.notMovingTimer > 0.8f;
-		if ((num <= DdPlugin.GrabRange.Value || (flag && num <= DdPlugin.GrabRange.Value + 1.1f)) && stateClock > 0.3f)
+		bool blocked = stateClock > 1.6f && enemy.Rigidbody.notMovingTimer > 0.8f;
+		if ((distance <= DdPlugin.GrabRange.Value || (blocked && distance <= DdPlugin.GrabRange.Value + 1.1f)) && stateClock > 0.3f)
 		{
 			UpdateState(State.Attack);
 			return;
 		}
 		FaceTarget(6f);
-		if (stateClock >= 1f)
+		if (stateClock >= NoticeLength)
 		{
 			float stalkSpeed = StalkSpeed;
 			enemy.NavMeshAgent.SetDestination(playerTarget.transform.position);
@@ -646,16 +645,16 @@ public class DdAI : MonoBehaviour
 			stateImpulse = false;
 			actionDone = false;
 			enemy.NavMeshAgent.ResetPath();
-			enemy.NavMeshAgent.Stop(1.1f);
+			enemy.NavMeshAgent.Stop(AttackLength);
 			Say(Voice.Attack, force: true);
 		}
-		if (stateClock < 0.53f)
+		if (stateClock < AttackHit)
 		{
 			FaceTarget(10f);
 		}
 		// The claw lands once, at AttackHit, with 0.9 m of extra range for a target that stepped
 		// back.
-		if (!actionDone && stateClock >= 0.53f)
+		if (!actionDone && stateClock >= AttackHit)
 		{
 			actionDone = true;
 			if (Valid(playerTarget) && FlatDistance(playerTarget) <= DdPlugin.GrabRange.Value + 0.9f)
@@ -670,7 +669,7 @@ public class DdAI : MonoBehaviour
 			}
 			Release();
 		}
-		if (stateClock >= 1.1f)
+		if (stateClock >= AttackLength)
 		{
 			agentDestination = lastSeenPosition;
 			UpdateState(State.Investigate);
@@ -693,16 +692,16 @@ public class DdAI : MonoBehaviour
 			UpdateState(State.Idle);
 			return;
 		}
-		float num = FlatDistance(playerTarget);
-		bool flag = EyeSight(playerTarget);
-		stoopSeeTimer = (flag ? (stoopSeeTimer + Time.deltaTime) : 0f);
+		float distance = FlatDistance(playerTarget);
+		bool seeing = EyeSight(playerTarget);
+		stoopSeeTimer = (seeing ? (stoopSeeTimer + Time.deltaTime) : 0f);
 		// Switch back to Hold only after 0.6 s of continuous eye contact and 1.5 s spent stooping.
 		if (stoopSeeTimer >= 0.6f && stateClock > 1.5f && CanSteal(playerTarget))
 		{
 			StartHold(playerTarget);
 			return;
 		}
-		if (flag || LowSight(playerTarget))
+		if (seeing || LowSight(playerTarget))
 		{
 			lastSeenPosition = playerTarget.transform.position;
 			stoopLostTimer = 0f;
@@ -711,19 +710,19 @@ public class DdAI : MonoBehaviour
 		{
 			stoopLostTimer += Time.deltaTime;
 		}
-		if (stoopLostTimer > 1.5f || num > DdPlugin.CloseSenseRange.Value + 3f)
+		if (stoopLostTimer > 1.5f || distance > DdPlugin.CloseSenseRange.Value + 3f)
 		{
 			agentDestination = lastSeenPosition;
 			UpdateState(State.Investigate);
 			return;
 		}
 		FaceTarget(5f);
-		float num2 = DdPlugin.GrabRange.Value + 0.4f;
+		float closeReach = DdPlugin.GrabRange.Value + 0.4f;
 		bool stuck = stateClock > 1f && enemy.Rigidbody.notMovingTimer > 0.8f;
-		bool flag2 = stateClock > 3.5f;
+		bool longStoop = stateClock > 3.5f;
 		// Reach in when within GrabRange + 0.4. When stuck or after 3.5 s of stooping, reach in
 		// from as far as ReachRange.
-		if (num <= num2 || ((stuck || flag2) && num <= ReachRange))
+		if (distance <= closeReach || ((stuck || longStoop) && distance <= ReachRange))
 		{
 			enemy.NavMeshAgent.ResetPath();
 			enemy.NavMeshAgent.Stop(0.2f);
@@ -741,10 +740,10 @@ public class DdAI : MonoBehaviour
 		else
 		{
 			// Beyond 2.8 m close in at investigate speed, nearer creep at 0.65.
-			float num4 = ((num > 2.8f) ? (DdPlugin.WalkSpeed.Value * 1.7f) : 0.65f);
+			float speed = ((distance > 2.8f) ? (DdPlugin.WalkSpeed.Value * 1.7f) : 0.65f);
 			enemy.NavMeshAgent.SetDestination(playerTarget.transform.position);
-			enemy.NavMeshAgent.OverrideAgent(num4, 6f, 0.2f);
-			enemy.Rigidbody.OverrideFollowPosition(0.2f, num4 + 1.5f, -1f);
+			enemy.NavMeshAgent.OverrideAgent(speed, 6f, 0.2f);
+			enemy.Rigidbody.OverrideFollowPosition(0.2f, speed + 1.5f, -1f);
 		}
 		holdVoiceTimer -= Time.deltaTime;
 		if (holdVoiceTimer <= 0f)
@@ -761,14 +760,14 @@ public class DdAI : MonoBehaviour
 			stateImpulse = false;
 			actionDone = false;
 			enemy.NavMeshAgent.ResetPath();
-			enemy.NavMeshAgent.Stop(1.27f);
+			enemy.NavMeshAgent.Stop(ReachLength);
 			Say(Voice.Attack, force: true);
 		}
-		if (stateClock < 0.6f)
+		if (stateClock < ReachHit)
 		{
 			FaceTarget(8f);
 		}
-		if (!actionDone && stateClock >= 0.6f)
+		if (!actionDone && stateClock >= ReachHit)
 		{
 			actionDone = true;
 			if (Valid(playerTarget) && FlatDistance(playerTarget) <= ReachRange + 0.3f)
@@ -782,7 +781,7 @@ public class DdAI : MonoBehaviour
 				lastSeenPosition = playerTarget.transform.position;
 			}
 		}
-		if (stateClock >= 1.27f)
+		if (stateClock >= ReachLength)
 		{
 			// This cooldown stops Stoop from starting another reach straight away.
 			reachCooldown = 1.2f;
@@ -801,10 +800,10 @@ public class DdAI : MonoBehaviour
 		if (stateImpulse)
 		{
 			stateImpulse = false;
-			LevelPoint val = SemiFunc.LevelPointGetPlayerDistance(transform.position, 30f, 60f, false) ?? SemiFunc.LevelPointGetFurthestFromPlayer(transform.position, 5f);
-			if ((bool)val)
+			LevelPoint point = SemiFunc.LevelPointGetPlayerDistance(transform.position, 30f, 60f, false) ?? SemiFunc.LevelPointGetFurthestFromPlayer(transform.position, 5f);
+			if (point)
 			{
-				agentDestination = val.transform.position;
+				agentDestination = point.transform.position;
 			}
 			else
 			{
@@ -867,7 +866,7 @@ public class DdAI : MonoBehaviour
 
 	private void Release(float grace = -1f)
 	{
-		if ((bool)heldPlayer)
+		if (heldPlayer)
 		{
 			DdPlugin.Debug("[Dordolec] released " + heldPlayer.playerName);
 			// A grace value passed in can only shorten the cooldown below GraceTime, never
@@ -902,30 +901,30 @@ public class DdAI : MonoBehaviour
 		{
 			return;
 		}
-		PlayerAvatar val = enemy.Vision.onVisionTriggeredPlayer;
-		if (!Valid(val))
+		PlayerAvatar seen = enemy.Vision.onVisionTriggeredPlayer;
+		if (!Valid(seen))
 		{
 			return;
 		}
 		if (currentState == State.Hold)
 		{
-			if (val == playerTarget)
+			if (seen == playerTarget)
 			{
 				holdLostTimer = 0f;
 			}
 		}
 		else if (Calm)
 		{
-			if (CanSteal(val))
+			if (CanSteal(seen))
 			{
-				StartHold(val);
+				StartHold(seen);
 			}
 			// Re-aim only when the player has moved more than 1 m, as CloseSense does, so a sighting
 			// every 0.2 s does not restart an investigation that has just ended beside a player he
 			// may not steal yet.
-			else if (currentState != State.Leave && !(Vector3.Distance(agentDestination, val.transform.position) <= 1f))
+			else if (currentState != State.Leave && !(Vector3.Distance(agentDestination, seen.transform.position) <= 1f))
 			{
-				agentDestination = val.transform.position;
+				agentDestination = seen.transform.position;
 				if (currentState != State.Investigate)
 				{
 					UpdateState(State.Investigate);
@@ -950,7 +949,7 @@ public class DdAI : MonoBehaviour
 			return;
 		}
 		PlayerAvatar onGrabbedPlayerAvatar = enemy.Rigidbody.onGrabbedPlayerAvatar;
-		if ((bool)onGrabbedPlayerAvatar && Calm && CanSteal(onGrabbedPlayerAvatar))
+		if (onGrabbedPlayerAvatar && Calm && CanSteal(onGrabbedPlayerAvatar))
 		{
 			StartHold(onGrabbedPlayerAvatar);
 		}
@@ -973,10 +972,10 @@ public class DdAI : MonoBehaviour
 		else if (Calm)
 		{
 			// Hurt while calm, the enemy goes toward the nearest player within 15 m.
-			PlayerAvatar val = SemiFunc.PlayerGetNearestPlayerAvatarWithinRange(15f, transform.position, false, default(LayerMask));
-			if ((bool)val)
+			PlayerAvatar nearest = SemiFunc.PlayerGetNearestPlayerAvatarWithinRange(15f, transform.position, false, default(LayerMask));
+			if (nearest)
 			{
-				agentDestination = val.transform.position;
+				agentDestination = nearest.transform.position;
 				UpdateState(State.Investigate);
 			}
 		}
@@ -986,24 +985,24 @@ public class DdAI : MonoBehaviour
 	{
 		GameDirector.instance.CameraShake.ShakeDistance(6f, 3f, 12f, transform.position, 0.5f);
 		GameDirector.instance.CameraImpact.ShakeDistance(6f, 3f, 12f, transform.position, 0.12f);
-		if ((bool)deathEffect && (bool)visuals)
+		if (deathEffect && visuals)
 		{
 			deathEffect.position = visuals.transform.position + Vector3.up * 1.1f;
 			deathEffect.rotation = visuals.transform.rotation;
 		}
-		if ((bool)particleSmoke)
+		if (particleSmoke)
 		{
 			particleSmoke.Play();
 		}
-		if ((bool)particleImpact)
+		if (particleImpact)
 		{
 			particleImpact.Play();
 		}
-		if ((bool)particleBits)
+		if (particleBits)
 		{
 			particleBits.Play();
 		}
-		if ((bool)particleDirectionalBits)
+		if (particleDirectionalBits)
 		{
 			particleDirectionalBits.transform.rotation = Quaternion.LookRotation(-enemy.Health.hurtDirection.normalized);
 			particleDirectionalBits.Play();
@@ -1020,7 +1019,7 @@ public class DdAI : MonoBehaviour
 
 	private static bool Valid(PlayerAvatar p)
 	{
-		if ((bool)p && !p.isDisabled)
+		if (p && !p.isDisabled)
 		{
 			return !p.deadSet;
 		}
@@ -1029,14 +1028,14 @@ public class DdAI : MonoBehaviour
 
 	private float FlatDistance(PlayerAvatar p)
 	{
-		Vector3 val = p.transform.position - enemy.Rigidbody.transform.position;
-		val.y = 0f;
-		return val.magnitude;
+		Vector3 offset = p.transform.position - enemy.Rigidbody.transform.position;
+		offset.y = 0f;
+		return offset.magnitude;
 	}
 
 	private void Hurt(PlayerAvatar p, int damage)
 	{
-		if (damage > 0 && (bool)p && (bool)p.playerHealth)
+		if (damage > 0 && p && p.playerHealth)
 		{
 			p.playerHealth.HurtOther(damage, Vector3.zero, false, EnemyIndex, false);
 		}
@@ -1064,36 +1063,35 @@ public class DdAI : MonoBehaviour
 		}
 		losFor = p;
 		losTimer = Time.time;
-		eyeCached = (lowCached = false);
+		eyeCached = lowCached = false;
 		if (!Valid(p))
 		{
 			return;
 		}
 		// Falls back to the vision transform when no visuals are assigned.
-		Vector3 val = (visuals ? visuals.EyePosition : enemy.Vision.VisionTransform.position);
-		Vector3 position = p.PlayerVisionTarget.VisionTransform.position;
-		eyeCached = Clear(val, position);
+		Vector3 eye = (visuals ? visuals.EyePosition : enemy.Vision.VisionTransform.position);
+		Vector3 target = p.PlayerVisionTarget.VisionTransform.position;
+		eyeCached = Clear(eye, target);
 		// Low sight is only tested inside CloseSenseRange and is false beyond it.
 		if (FlatDistance(p) <= DdPlugin.CloseSenseRange.Value)
 		{
 			Vector3 from = (visuals ? visuals.LowPosition : (enemy.Rigidbody.transform.position + Vector3.up * -0.16f + transform.forward * 0.25f));
-			Vector3 val2 = p.transform.position + Vector3.up * 0.3f;
+			Vector3 feet = p.transform.position + Vector3.up * 0.3f;
 			// The low view from near the floor counts if it reaches either the player's vision
 			// point or a spot 0.3 above their feet. This is what finds players hiding under cover.
-			lowCached = Clear(from, position) || Clear(from, val2);
+			lowCached = Clear(from, target) || Clear(from, feet);
 		}
 	}
 
 	private bool Clear(Vector3 from, Vector3 to)
 	{
-		Vector3 val = to - from;
-		RaycastHit[] array = Physics.RaycastAll(from, val, val.magnitude, (int)SemiFunc.LayerMaskGetVisionObstruct(), QueryTriggerInteraction.Ignore);
-		for (int i = 0; i < array.Length; i++)
+		Vector3 direction = to - from;
+		RaycastHit[] hits = Physics.RaycastAll(from, direction, direction.magnitude, SemiFunc.LayerMaskGetVisionObstruct(), QueryTriggerInteraction.Ignore);
+		foreach (RaycastHit hit in hits)
 		{
-			RaycastHit val2 = array[i];
 			// Hits on this enemy's own colliders or on any player do not block. Any other hit on
 			// the vision-obstruct mask does.
-			if (!val2.transform.IsChildOf(enemy.EnemyParent.transform) && !val2.transform.CompareTag("Player") && !val2.transform.GetComponentInParent<PlayerTumble>() && !val2.transform.GetComponentInParent<PlayerAvatar>())
+			if (!hit.transform.IsChildOf(enemy.EnemyParent.transform) && !hit.transform.CompareTag("Player") && !hit.transform.GetComponentInParent<PlayerTumble>() && !hit.transform.GetComponentInParent<PlayerAvatar>())
 			{
 				return false;
 			}
@@ -1107,39 +1105,38 @@ public class DdAI : MonoBehaviour
 		if (!(senseTimer > 0f) && !enemy.IsStunned())
 		{
 			senseTimer = 0.25f;
-			PlayerAvatar val = null;
-			bool flag = false;
-			float num = DdPlugin.CloseSenseRange.Value;
-			List<PlayerAvatar> list = SemiFunc.PlayerGetList();
-			foreach (PlayerAvatar item in list)
+			PlayerAvatar nearest = null;
+			bool seeing = false;
+			float range = DdPlugin.CloseSenseRange.Value;
+			foreach (PlayerAvatar item in SemiFunc.PlayerGetList())
 			{
 				if (!Valid(item) || HeldByOther(item))
 				{
 					continue;
 				}
-				float num2 = FlatDistance(item);
+				float distance = FlatDistance(item);
 				// Players more than 2.5 m above or below are ignored, so the enemy does not sense
 				// through floors.
-				if (!(num2 > num) && Mathf.Abs(item.transform.position.y - enemy.Rigidbody.transform.position.y) <= 2.5f)
+				if (!(distance > range) && Mathf.Abs(item.transform.position.y - enemy.Rigidbody.transform.position.y) <= 2.5f)
 				{
 					bool eye = EyeSight(item);
 					if (eye || LowSight(item))
 					{
-						val = item;
-						flag = eye;
+						nearest = item;
+						seeing = eye;
 						// Shrinking the range to each hit's distance makes the loop keep the
 						// nearest sensed player.
-						num = num2;
+						range = distance;
 					}
 				}
 			}
-			if (!val)
+			if (!nearest)
 			{
 				return;
 			}
-			if (flag && CanSteal(val))
+			if (seeing && CanSteal(nearest))
 			{
-				StartHold(val);
+				StartHold(nearest);
 			}
 			else
 			{
@@ -1147,13 +1144,13 @@ public class DdAI : MonoBehaviour
 				{
 					return;
 				}
-				if (flag)
+				if (seeing)
 				{
 					// Re-aim only when the player has moved more than 1 m, so this 0.25 s scan
 					// does not reissue the same destination.
-					if (!(Vector3.Distance(agentDestination, val.transform.position) <= 1f))
+					if (!(Vector3.Distance(agentDestination, nearest.transform.position) <= 1f))
 					{
-						agentDestination = val.transform.position;
+						agentDestination = nearest.transform.position;
 						if (currentState != State.Investigate)
 						{
 							UpdateState(State.Investigate);
@@ -1162,7 +1159,7 @@ public class DdAI : MonoBehaviour
 				}
 				else
 				{
-					StartStoop(val);
+					StartStoop(nearest);
 				}
 			}
 		}
@@ -1180,13 +1177,13 @@ public class DdAI : MonoBehaviour
 
 	private void FaceTarget(float speed)
 	{
-		if ((bool)playerTarget)
+		if (playerTarget)
 		{
-			Vector3 val = playerTarget.transform.position - enemy.Rigidbody.transform.position;
-			val.y = 0f;
-			if (val.sqrMagnitude > 0.01f)
+			Vector3 direction = playerTarget.transform.position - enemy.Rigidbody.transform.position;
+			direction.y = 0f;
+			if (direction.sqrMagnitude > 0.01f)
 			{
-				transform.rotation = Quaternion.Slerp(transform.rotation, Quaternion.LookRotation(val.normalized), speed * Time.deltaTime);
+				transform.rotation = Quaternion.Slerp(transform.rotation, Quaternion.LookRotation(direction.normalized), speed * Time.deltaTime);
 			}
 		}
 	}
@@ -1197,7 +1194,7 @@ public class DdAI : MonoBehaviour
 		if (!(chatterTimer > 0f))
 		{
 			chatterTimer = Random.Range(14f, 26f);
-			if ((bool)SemiFunc.PlayerGetNearestPlayerAvatarWithinRange(20f, transform.position, false, default(LayerMask)))
+			if (SemiFunc.PlayerGetNearestPlayerAvatarWithinRange(20f, transform.position, false, default(LayerMask)))
 			{
 				Say(Voice.Idle);
 			}
@@ -1211,7 +1208,7 @@ public class DdAI : MonoBehaviour
 			// Save the charge before sending the state change, because UpdateStateRPC zeroes
 			// gazeCharge. In singleplayer that RPC runs inline, so saving afterwards would always
 			// store 0.
-			if (currentState == State.Hold && (bool)playerTarget)
+			if (currentState == State.Hold && playerTarget)
 			{
 				gazeSaved = gazeCharge;
 				gazeSavedFor = playerTarget;
@@ -1236,22 +1233,22 @@ public class DdAI : MonoBehaviour
 		if (SemiFunc.IsMultiplayer())
 		{
 			// Sent only to Others because the host has already set the target above.
-			photonView.RPC("UpdateTargetRPC", RpcTarget.Others, new object[1] { (bool)p ? p.photonView.ViewID : (-1) });
+			photonView.RPC("UpdateTargetRPC", RpcTarget.Others, new object[1] { p ? p.photonView.ViewID : -1 });
 		}
 	}
 
 	private void SetHeld(PlayerAvatar p)
 	{
-		int num = (p ? p.photonView.ViewID : (-1));
+		int viewID = p ? p.photonView.ViewID : -1;
 		if (SemiFunc.IsMultiplayer())
 		{
 			// Sent to All so the hijack begins or ends on the held player's own machine, whichever
 			// that is.
-			photonView.RPC("HoldRPC", RpcTarget.All, new object[1] { num });
+			photonView.RPC("HoldRPC", RpcTarget.All, new object[1] { viewID });
 		}
 		else
 		{
-			HoldRPC(num, default(PhotonMessageInfo));
+			HoldRPC(viewID, default(PhotonMessageInfo));
 		}
 	}
 
@@ -1261,20 +1258,20 @@ public class DdAI : MonoBehaviour
 		{
 			return;
 		}
-		int num = DdVoice.Count(group);
-		if (num != 0)
+		int count = DdVoice.Count(group);
+		if (count != 0)
 		{
-			int num2 = Random.Range(0, num);
+			int index = Random.Range(0, count);
 			// The next non-forced line waits for at least 3 s, or the clip length plus 1 s if that
 			// is longer.
-			voiceCooldown = Mathf.Max(3f, DdVoice.Duration(group, num2) + 1f);
+			voiceCooldown = Mathf.Max(3f, DdVoice.Duration(group, index) + 1f);
 			if (SemiFunc.IsMultiplayer())
 			{
-				photonView.RPC("VoiceRPC", RpcTarget.All, new object[2] { (int)group, num2 });
+				photonView.RPC("VoiceRPC", RpcTarget.All, new object[2] { (int)group, index });
 			}
 			else
 			{
-				VoiceRPC((int)group, num2, default(PhotonMessageInfo));
+				VoiceRPC((int)group, index, default(PhotonMessageInfo));
 			}
 		}
 	}
@@ -1318,7 +1315,7 @@ public class DdAI : MonoBehaviour
 		}
 		foreach (PlayerAvatar item in SemiFunc.PlayerGetList())
 		{
-			if ((bool)item && (bool)item.photonView && item.photonView.ViewID == viewID)
+			if (item && item.photonView && item.photonView.ViewID == viewID)
 			{
 				return item;
 			}
@@ -1374,14 +1371,14 @@ public class DdAI : MonoBehaviour
 			return;
 		}
 		heldPlayer = FindPlayer(viewID);
-		if ((bool)heldPlayer)
+		if (heldPlayer)
 		{
 			// The held player also becomes the target on every client.
 			playerTarget = heldPlayer;
 		}
 		// Only the held player's own client begins the hijack. Every other client ends any hijack
 		// for these visuals.
-		if ((bool)heldPlayer && heldPlayer.isLocal)
+		if (heldPlayer && heldPlayer.isLocal)
 		{
 			DdHijack.Begin(visuals);
 		}
@@ -1407,8 +1404,7 @@ public class DdAI : MonoBehaviour
 		{
 			return;
 		}
-		// 0 is Sfx.Hit.
-		if (sfx == 0)
+		if ((Sfx)sfx == Sfx.Hit)
 		{
 			hitSound?.Play(pos);
 			GameDirector.instance.CameraShake.ShakeDistance(5f, 2f, 8f, pos, 0.3f);
