@@ -225,14 +225,14 @@ internal static class DdFactory
                 var t = alwaysActive.Find(name);
                 if (t) UnityEngine.Object.DestroyImmediate(t.gameObject);
             }
-            var dbDeath = alwaysActive.Find("Death Effect");
-            if (dbDeath)
+            var deathEffect = alwaysActive.Find("Death Effect");
+            if (deathEffect)
             {
-                UnityEngine.Object.DestroyImmediate(dbDeath.GetComponent<PositionConstraint>());
-                ai.deathEffect = dbDeath;
-                ai.particleSmoke = dbDeath.Find("Particle Smoke")?.GetComponent<ParticleSystem>();
-                ai.particleBits = dbDeath.Find("Particle Bits Far")?.GetComponent<ParticleSystem>();
-                ai.particleDirectionalBits = dbDeath.Find("Particle Bits Short")?.GetComponent<ParticleSystem>();
+                UnityEngine.Object.DestroyImmediate(deathEffect.GetComponent<PositionConstraint>());
+                ai.deathEffect = deathEffect;
+                ai.particleSmoke = deathEffect.Find("Particle Smoke")?.GetComponent<ParticleSystem>();
+                ai.particleBits = deathEffect.Find("Particle Bits Far")?.GetComponent<ParticleSystem>();
+                ai.particleDirectionalBits = deathEffect.Find("Particle Bits Short")?.GetComponent<ParticleSystem>();
             }
         }
 

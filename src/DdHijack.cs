@@ -34,7 +34,7 @@ internal class DdHijack : UnityEngine.MonoBehaviour
 
     internal static bool IsActiveFor(DdVisuals v)
     {
-        return (bool)active && active.source == v;
+        return active && active.source == v;
     }
 
     /// <summary>
