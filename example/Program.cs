@@ -141,7 +141,7 @@ public class Level
         .OrderBy(e => Vector3.Distance(e.Rigidbody.transform.position, Player.transform.position)).FirstOrDefault();
 
     // Each command with the count of numbers it takes.
-    private static readonly Dictionary<string, int> Arguments = new()
+    private static readonly Dictionary<string, int> ArgumentCounts = new()
     {
         ["wait"] = 1, ["move"] = 2, ["crouch"] = 0, ["stand"] = 0, ["hit"] = 1, ["stun"] = 1, ["grab"] = 0, ["noise"] = 2,
         ["leave"] = 0, ["spectate"] = 0, ["cutscene"] = 0, ["multiplayer"] = 0, ["status"] = 0,
@@ -156,13 +156,13 @@ public class Level
         }
 
         Console.WriteLine("> " + line.Trim());
-        var n = words.Skip(1).Select(w => float.TryParse(w, NumberStyles.Float, CultureInfo.InvariantCulture, out var f) ? f : float.NaN).ToArray();
-        if (!Arguments.TryGetValue(words[0], out var wanted))
+        var numbers = words.Skip(1).Select(w => float.TryParse(w, NumberStyles.Float, CultureInfo.InvariantCulture, out var f) ? f : float.NaN).ToArray();
+        if (!ArgumentCounts.TryGetValue(words[0], out var wanted))
         {
             Console.WriteLine("Unknown command: " + words[0]);
             return;
         }
-        if (n.Length != wanted || n.Any(float.IsNaN))
+        if (numbers.Length != wanted || numbers.Any(float.IsNaN))
         {
             Console.WriteLine("Cannot read: " + line.Trim());
             return;
@@ -171,14 +171,14 @@ public class Level
         var enemy = Nearest;
         switch (words[0])
         {
-            case "wait": Wait(n[0]); break;
-            case "move": Player.transform.position = new Vector3(n[0], 0f, n[1]); break;
+            case "wait": Wait(numbers[0]); break;
+            case "move": Player.transform.position = new Vector3(numbers[0], 0f, numbers[1]); break;
             case "crouch": Player.isCrouching = true; break;
             case "stand": Player.isCrouching = false; break;
-            case "hit": enemy?.Health.Hurt((int)n[0], (enemy.Rigidbody.transform.position - Player.transform.position).normalized); break;
-            case "stun": enemy?.Stun(n[0]); break;
+            case "hit": enemy?.Health.Hurt((int)numbers[0], (enemy.Rigidbody.transform.position - Player.transform.position).normalized); break;
+            case "stun": enemy?.Stun(numbers[0]); break;
             case "grab": enemy?.Rigidbody.Grab(Player); break;
-            case "noise": Director.SetInvestigate(new Vector3(n[0], 0f, n[1]), 25f); break;
+            case "noise": Director.SetInvestigate(new Vector3(numbers[0], 0f, numbers[1]), 25f); break;
             case "leave": Director.enemiesSpawned.ForEach(e => e.Enemy.forceLeave = true); break;
             case "spectate":
                 if (SpectateCamera.instance) Object.DestroyImmediate(SpectateCamera.instance.gameObject);

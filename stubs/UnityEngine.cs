@@ -48,17 +48,17 @@ namespace UnityEngine
 
         private static GameObject Clone(GameObject g, Dictionary<Object, Object> map)
         {
-            var n = (GameObject)g.MemberwiseClone();
-            map[g] = n;
-            GameObject.all.Add(n);
+            var copy = (GameObject)g.MemberwiseClone();
+            map[g] = copy;
+            GameObject.all.Add(copy);
             foreach (var c in g.components)
             {
-                var cc = (Component)c.MemberwiseClone();
-                cc.Cloned();
-                map[c] = cc;
+                var componentCopy = (Component)c.MemberwiseClone();
+                componentCopy.Cloned();
+                map[c] = componentCopy;
             }
             foreach (var child in g.transform.children) Clone(child.gameObject, map);
-            return n;
+            return copy;
         }
 
         // Every field, through the base classes: references into the copied hierarchy point at
@@ -72,12 +72,12 @@ namespace UnityEngine
                     var v = f.GetValue(o);
                     if (v is Object u && map.TryGetValue(u, out var r)) f.SetValue(o, r);
                     else if (v is UnityEventBase) f.SetValue(o, Activator.CreateInstance(v.GetType()));
-                    else if (v is IList list && typeof(Object).IsAssignableFrom(f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType.GetGenericArguments().FirstOrDefault()))
+                    else if (v is IList && typeof(Object).IsAssignableFrom(f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType.GetGenericArguments().FirstOrDefault()))
                     {
-                        var l = v is Array a ? (IList)a.Clone() : (IList)Activator.CreateInstance(v.GetType(), v);
-                        for (int i = 0; i < l.Count; i++)
-                            if (l[i] is Object e && map.TryGetValue(e, out var er)) l[i] = er;
-                        f.SetValue(o, l);
+                        var copy = v is Array a ? (IList)a.Clone() : (IList)Activator.CreateInstance(v.GetType(), v);
+                        for (int i = 0; i < copy.Count; i++)
+                            if (copy[i] is Object e && map.TryGetValue(e, out var mapped)) copy[i] = mapped;
+                        f.SetValue(o, copy);
                     }
                 }
             }
@@ -887,8 +887,8 @@ namespace UnityEngine
         private static AudioClip Clip(string file)
         {
             // The clip's length is its data size over the byte rate in the header.
-            var b = File.ReadAllBytes(file);
-            return new AudioClip { name = Path.GetFileNameWithoutExtension(file), length = (b.Length - 44) / (float)BitConverter.ToInt32(b, 28) };
+            var bytes = File.ReadAllBytes(file);
+            return new AudioClip { name = Path.GetFileNameWithoutExtension(file), length = (bytes.Length - 44) / (float)BitConverter.ToInt32(bytes, 28) };
         }
 
         public T LoadAsset<T>(string assetName) where T : Object
@@ -906,9 +906,9 @@ namespace UnityEngine
                 var material = new Material(Shader.Standard) { name = words[0] };
                 foreach (var kv in words.Skip(1).Select(w => w.Split('=')))
                 {
-                    var n = kv[1].Split(',').Select(v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
-                    if (n.Length == 4) material.SetColor(kv[0], new Color(n[0], n[1], n[2], n[3]));
-                    else material.SetFloat(kv[0], n[0]);
+                    var numbers = kv[1].Split(',').Select(v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+                    if (numbers.Length == 4) material.SetColor(kv[0], new Color(numbers[0], numbers[1], numbers[2], numbers[3]));
+                    else material.SetFloat(kv[0], numbers[0]);
                 }
                 part.AddComponent<SkinnedMeshRenderer>().sharedMaterial = material;
             }
