@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Dordolec.Tests;
 
-/// <summary>One test for each job of the design, driven as the start drives it.</summary>
+/// <summary>One test for each thing he does, driven as the start drives it.</summary>
 public class JobTests : LevelTest
 {
     public JobTests(LoadedPlugin plugin) : base(plugin) { }

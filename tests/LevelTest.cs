@@ -66,7 +66,7 @@ public abstract class LevelTest : IDisposable
     {
         enemy.NavMeshAgent.Warp(new Vector3(x, 0f, z));
         enemy.transform.rotation = Quaternion.identity;
-        enemy.Rigidbody.rb.position = new Vector3(x, 0.76f, z);
+        enemy.Rigidbody.rb.position = new Vector3(x, DdFactory.PivotHeight, z);
     }
 
     /// <summary>Once he is idle, the player steps `ahead` metres in front of him, and he steals her eyes.</summary>

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Dordolec.Tests;
 
-/// <summary>The rules, branches and error paths that the jobs rest on.</summary>
+/// <summary>The rules, branches and error paths that his behaviour rests on.</summary>
 public class RuleTests : LevelTest
 {
     public RuleTests(LoadedPlugin plugin) : base(plugin) { }
